@@ -43,7 +43,7 @@ namespace Galtezo.PieceReplacer.Patches
         }
 
         [HarmonyPostfix]
-        private static void Postfix(Player __instance)
+        internal static void Postfix(Player __instance)
         {
             if (!ModConfig.Enabled.Value ||
                 __instance != Player.m_localPlayer ||
