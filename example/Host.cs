@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using BepInEx;
@@ -47,7 +46,7 @@ namespace Example
             }
             catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is IndexOutOfRangeException || ex is KeyNotFoundException)
             {
-                Console.WriteLine($"  ! {ex.Message}");
+                Console.WriteLine($"  ! {(ex is IndexOutOfRangeException ? "missing argument" : ex.Message)}");
             }
         }
 

@@ -45,9 +45,9 @@ namespace UnityEngine
 
         public string ToString(string format, IFormatProvider formatProvider)
         {
+            CultureInfo culture = CultureInfo.InvariantCulture;
             format ??= "F2";
-            formatProvider = CultureInfo.InvariantCulture;
-            return $"({x.ToString(format, formatProvider)}, {y.ToString(format, formatProvider)}, {z.ToString(format, formatProvider)})";
+            return $"({x.ToString(format, culture)}, {y.ToString(format, culture)}, {z.ToString(format, culture)})";
         }
     }
 
