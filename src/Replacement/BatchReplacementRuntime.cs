@@ -32,9 +32,6 @@ namespace Galtezo.PieceReplacer.Replacement
             internal bool IsSurface;
         }
 
-        private const float VerificationPositionTolerance = 0.20F;
-        private const float VerificationRotationToleranceDegrees = 5F;
-
         private static readonly MethodInfo PlacePieceMethod = AccessTools.Method(
             typeof(Player),
             "PlacePiece",
@@ -242,9 +239,7 @@ namespace Galtezo.PieceReplacer.Replacement
             {
                 Piece = piece,
                 Anchors = anchors,
-                Center = anchors.Length > 0
-                    ? anchors.Aggregate(Vector3.zero, (sum, anchor) => sum + anchor) / anchors.Length
-                    : piece.transform.position,
+                Center = anchors.Length > 0 ? ReplacementAlignment.Average(anchors) : piece.transform.position,
                 IsSurface = PieceCompatibility.TryGetSurfaceNormal(piece, out _)
             };
         }
@@ -267,8 +262,7 @@ namespace Galtezo.PieceReplacer.Replacement
             return Object.FindObjectsByType<Piece>(FindObjectsSortMode.None).Count(piece =>
                 !PieceUtils.IsPlacementGhost(player, piece) &&
                 string.Equals(PieceUtils.PrefabName(piece), prefab, StringComparison.OrdinalIgnoreCase) &&
-                Vector3.Distance(piece.transform.position, position) <= VerificationPositionTolerance &&
-                Quaternion.Angle(piece.transform.rotation, rotation) <= VerificationRotationToleranceDegrees);
+                ReplacementRuntime.TransformMatches(piece.transform, position, rotation));
         }
 
         private static Dictionary<string, int> TotalCost(Piece selected, int count)

@@ -61,7 +61,7 @@ internal static class ReplacementAlignment
         return aligned;
     }
 
-    private static Vector3 Average(Vector3[] points)
+    internal static Vector3 Average(Vector3[] points)
     {
         Vector3 result = Vector3.zero;
         for (int i = 0; i < points.Length; i++)

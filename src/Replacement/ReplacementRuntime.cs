@@ -571,7 +571,7 @@ namespace Galtezo.PieceReplacer.Replacement
         /// Tolerances are 0.20 m and 5 degrees; for example, a piece 0.15 m off and rotated 3
         /// degrees still matches.
         /// </summary>
-        private static bool TransformMatches(Transform transform, Vector3 position, Quaternion rotation)
+        internal static bool TransformMatches(Transform transform, Vector3 position, Quaternion rotation)
         {
             return Vector3.Distance(transform.position, position) <= VerificationPositionTolerance &&
                    Quaternion.Angle(transform.rotation, rotation) <= VerificationRotationToleranceDegrees;
