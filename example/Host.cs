@@ -44,7 +44,7 @@ namespace Example
             {
                 Execute(words[0].ToLowerInvariant(), words.Skip(1).ToArray());
             }
-            catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is IndexOutOfRangeException || ex is KeyNotFoundException)
+            catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is IndexOutOfRangeException)
             {
                 Console.WriteLine($"  ! {(ex is IndexOutOfRangeException ? "missing argument" : ex.Message)}");
             }

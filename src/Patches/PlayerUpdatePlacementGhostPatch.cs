@@ -19,9 +19,7 @@ namespace Galtezo.PieceReplacer.Patches
         {
             PlayerUpdatePlacementPatch.Postfix(__instance);
             ReplacementRuntime.State current = ReplacementRuntime.Current;
-            if (!ModConfig.Enabled.Value ||
-                !ModConfig.IsSingleReplaceHeld() ||
-                !ReplacementRuntime.IsCompatibleFor(__instance))
+            if (!ModConfig.IsSingleReplaceHeld() || !ReplacementRuntime.IsCompatibleFor(__instance))
             {
                 return;
             }
