@@ -164,8 +164,9 @@ namespace UnityEngine
 
         private static void Stop((MonoBehaviour Owner, IEnumerator Routine) coroutine)
         {
+            // As in the engine, a stopped coroutine is dropped without being disposed, so its
+            // finally blocks never run.
             s_coroutines.Remove(coroutine);
-            (coroutine.Routine as IDisposable)?.Dispose();
         }
 
         private static void DestroyNow(Object obj)

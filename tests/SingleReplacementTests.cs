@@ -3,6 +3,7 @@ using System.Linq;
 using Galtezo.PieceReplacer.Config;
 using Galtezo.PieceReplacer.Replacement;
 using Galtezo.PieceReplacer.Utils;
+using HarmonyLib;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -72,6 +73,36 @@ namespace PieceReplacer.Tests
             Assert.True(original.GetComponent<BoxCollider>().enabled);
             Assert.Empty(world.Pieces("ashwood_floor_2x2"));
             Assert.Contains("Replacement failed stability check; original piece was kept.", world.Messages);
+        }
+
+        private static GameObject? s_removedLate;
+
+        private static bool RemoveUnlessLate(WearNTear __instance) => __instance.gameObject != s_removedLate;
+
+        [Fact]
+        public void AnOriginalRemovedLateOverTheNetworkLeavesTheReplacementStanding()
+        {
+            using World world = new World();
+            world.Run(World.Floors + "\nplace wood_floor 1 0 1\nfree on");
+            s_removedLate = world.Pieces("wood_floor")[0].gameObject;
+            var harmony = new Harmony("piecereplacer.tests.late-removal");
+            harmony.Patch(
+                AccessTools.Method(typeof(WearNTear), nameof(WearNTear.Remove)),
+                prefix: new HarmonyMethod(typeof(SingleReplacementTests), nameof(RemoveUnlessLate)));
+            try
+            {
+                // The removal request takes effect 1.5 s after the click, as for a piece another client owns.
+                world.Run(ReplaceTileAtOrigin + "\nframes 60");
+                Object.Destroy(s_removedLate);
+                world.Run("frames 30");
+            }
+            finally
+            {
+                harmony.UnpatchAll(harmony.Id);
+            }
+
+            Assert.Empty(world.Pieces("wood_floor"));
+            Assert.Single(world.Pieces("ashwood_floor_2x2"));
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace Galtezo.PieceReplacer.Replacement
         private const float VerificationPositionTolerance = 0.20F;
         private const float VerificationRotationToleranceDegrees = 5F;
         private const int VerificationAttempts = 4;
-        private const int RemovalVerificationAttempts = 60;
+        private const float RemovalVerificationSeconds = 5F;
         private const float PlacementStabilizationSeconds = 0.10F;
         private const float SupportIsolationSeconds = 0.05F;
         private const float PostRemovalVerificationSeconds = 0.05F;
@@ -56,6 +56,7 @@ namespace Galtezo.PieceReplacer.Replacement
         private static bool _hasPendingPlacementTransform;
         private static HashSet<int> _pendingExistingMatchingInstances = new HashSet<int>();
         private static bool _verificationInProgress;
+        private static Player _verificationPlayer;
 
         internal static State Current => _current;
 
@@ -141,8 +142,9 @@ namespace Galtezo.PieceReplacer.Replacement
         internal static bool BeginCommit(Player player, Piece placementPiece)
         {
             // Only one verification may run at a time; the pending fields would otherwise be
-            // overwritten while a coroutine still relies on them.
-            if (_verificationInProgress)
+            // overwritten while a coroutine still relies on them. One whose player was destroyed
+            // was stopped with it, and Unity runs no finally for a stopped coroutine.
+            if (_verificationInProgress && _verificationPlayer)
             {
                 if (ModConfig.DebugLogging.Value)
                 {
@@ -273,6 +275,7 @@ namespace Galtezo.PieceReplacer.Replacement
             }
 
             _verificationInProgress = true;
+            _verificationPlayer = player;
             player.StartCoroutine(VerifyPlacementThenRemove(snapshot));
         }
 
@@ -410,9 +413,11 @@ namespace Galtezo.PieceReplacer.Replacement
                 oldWearNTear.Remove(blockDrop);
 
                 bool oldRemoved = false;
-                // Removal may finish on a later frame, so this polls for up to 60 frames; Unity's
-                // overloaded null check turns true once the object is destroyed.
-                for (int attempt = 1; attempt <= RemovalVerificationAttempts; attempt++)
+                // Removal may finish on a later frame, or a network round trip later for a piece
+                // another client owns, so this polls for up to 5 s of real time at any frame rate;
+                // Unity's overloaded null check turns true once the object is destroyed.
+                float removalUntil = Time.realtimeSinceStartup + RemovalVerificationSeconds;
+                while (Time.realtimeSinceStartup < removalUntil)
                 {
                     yield return null;
                     if (snapshot.OldPiece == null)
@@ -471,8 +476,8 @@ namespace Galtezo.PieceReplacer.Replacement
             }
             finally
             {
-                // Cleared in finally so that an early yield break, or the coroutine being stopped
-                // and disposed, never leaves BeginCommit rejecting every later commit.
+                // Cleared in finally so that an early yield break never leaves BeginCommit
+                // rejecting every later commit.
                 _verificationInProgress = false;
             }
         }
