@@ -38,11 +38,11 @@ namespace Galtezo.PieceReplacer.Patches
 
             if (ModConfig.DebugLogging.Value)
             {
-                Vector3 vanillaRotation = __2.eulerAngles;
+                Vector3 vanillaRotationEuler = __2.eulerAngles;
                 Vector3 exactRotationEuler = exactRotation.eulerAngles;
                 PieceReplacerPlugin.Log.LogDebug(
                     "Forcing Player.PlacePiece transform. " +
-                    $"Vanilla pos={__1:F3}, rot=({vanillaRotation.x:F2},{vanillaRotation.y:F2},{vanillaRotation.z:F2}); " +
+                    $"Vanilla pos={__1:F3}, rot=({vanillaRotationEuler.x:F2},{vanillaRotationEuler.y:F2},{vanillaRotationEuler.z:F2}); " +
                     $"preview pos={exactPosition:F3}, rot=({exactRotationEuler.x:F2},{exactRotationEuler.y:F2},{exactRotationEuler.z:F2})");
             }
 

@@ -138,12 +138,12 @@ internal static class PieceCompatibility
             return false;
         }
 
-        Vector3 extents = descriptor.LocalBounds.Value.size;
-        float width = Mathf.Abs(extents.x);
-        float height = Mathf.Abs(extents.y);
-        float depth = Mathf.Abs(extents.z);
+        Vector3 size = descriptor.LocalBounds.Value.size;
+        float width = Mathf.Abs(size.x);
+        float height = Mathf.Abs(size.y);
+        float depth = Mathf.Abs(size.z);
         float thickness;
-        float longestPlanarEdge;
+        float shorterPlanarEdge;
         Vector3 localSurfaceNormal;
 
         // The smallest axis is taken as the thickness. Ties go to x first, then y. The shorter of
@@ -151,24 +151,24 @@ internal static class PieceCompatibility
         if (width <= height && width <= depth)
         {
             thickness = width;
-            longestPlanarEdge = Mathf.Min(height, depth);
+            shorterPlanarEdge = Mathf.Min(height, depth);
             localSurfaceNormal = Vector3.right;
         }
         else if (height <= width && height <= depth)
         {
             thickness = height;
-            longestPlanarEdge = Mathf.Min(width, depth);
+            shorterPlanarEdge = Mathf.Min(width, depth);
             localSurfaceNormal = Vector3.up;
         }
         else
         {
             thickness = depth;
-            longestPlanarEdge = Mathf.Min(width, height);
+            shorterPlanarEdge = Mathf.Min(width, height);
             localSurfaceNormal = Vector3.forward;
         }
 
         // Reject cubes, beams and posts. A true surface is thin relative to its planar footprint.
-        if (longestPlanarEdge <= 0.001f || thickness > longestPlanarEdge * 0.6f)
+        if (shorterPlanarEdge <= 0.001f || thickness > shorterPlanarEdge * 0.6f)
         {
             return false;
         }
@@ -597,7 +597,7 @@ internal static class PieceCompatibility
         foreach (Vector3 point in first)
         {
             int bestIndex = -1;
-            float bestDistance = float.MaxValue;
+            float bestDistanceSquared = float.MaxValue;
 
             for (int i = 0; i < second.Length; i++)
             {
@@ -606,10 +606,10 @@ internal static class PieceCompatibility
                     continue;
                 }
 
-                float distance = (point - second[i]).sqrMagnitude;
-                if (distance <= toleranceSquared && distance < bestDistance)
+                float distanceSquared = (point - second[i]).sqrMagnitude;
+                if (distanceSquared <= toleranceSquared && distanceSquared < bestDistanceSquared)
                 {
-                    bestDistance = distance;
+                    bestDistanceSquared = distanceSquared;
                     bestIndex = i;
                 }
             }
