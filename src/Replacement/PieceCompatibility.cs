@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using Galtezo.PieceReplacer.Config;
 using Galtezo.PieceReplacer.Utils;
-using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Galtezo.PieceReplacer.Utils;
 using UnityEngine;
 
 namespace Galtezo.PieceReplacer.Replacement;
@@ -22,7 +21,7 @@ internal static class ReplacementAlignment
         correction = Vector3.zero;
         if (!sourcePiece || !replacementPiece)
         {
-            return sourcePiece ? sourcePiece!.transform.position : Vector3.zero;
+            return sourcePiece ? sourcePiece.transform.position : Vector3.zero;
         }
 
         Vector3 sourcePosition = sourcePiece.transform.position;

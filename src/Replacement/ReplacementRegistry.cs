@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Galtezo.PieceReplacer.Utils;
-using UnityEngine;
 
 namespace Galtezo.PieceReplacer.Replacement;
 
